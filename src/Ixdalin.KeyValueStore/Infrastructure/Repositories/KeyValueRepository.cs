@@ -22,8 +22,7 @@ namespace Ixdalin.KeyValueStore.Infrastructure.Repositories
 
         public async Task<KeyValue> AddAsync(KeyValue entity)
         {
-            var setValue = await _context.KeyValues.AddAsync(entity);
-            return setValue.Entity;
+            return (await _context.KeyValues.AddAsync(entity)).Entity;
         }
 
         public Task UpdateAsync(KeyValue entry, byte[] rowVersion)
